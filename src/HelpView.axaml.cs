@@ -5,7 +5,7 @@ using Avalonia.Media.Imaging;
 
 namespace PRIVINEX
 {
-    public class HelpView : Window
+    public partial class HelpView : Window
     {
         public HelpView()
         {

@@ -105,9 +105,8 @@ public class GpuService : IDisposable
             case 4:
                 xValue = inputX[index];
                 yValue = inputY[index];
-                // The +1 shifts every tile one row down, so x equal to minX gives top =
-                // gridTileSize, not 0.
-                topOffsets[index] = (xValue - minX + 1) * gridTileSize;
+                // x equal to minX gives top 0, so the last row ends at the map's height.
+                topOffsets[index] = (xValue - minX) * gridTileSize;
                 leftOffsets[index] = (yValue - minY) * gridTileSize;
                 break;
             default:

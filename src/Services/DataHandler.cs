@@ -237,6 +237,52 @@ public partial class DataHandler : ObservableObject
         return new Collection<InventoryItem>();
     }
 
+    /// <summary>
+    /// Sends a LOGIN message to the WMS the way the inventory requests go; its answer names the
+    /// user's access level. Null when the WMS refuses the user or cannot be reached.
+    /// </summary>
+    public async Task<AccessLevel?> Login(string username, string password)
+    {
+        var requestPayload = new
+        {
+            MessageType = MessageTypes.Login,
+            MessageId = Guid.NewGuid().ToString(),
+            Data = new { Username = username, Password = password }
+        };
+
+        try
+        {
+            using var content = new StringContent(JsonSerializer.Serialize(requestPayload), Encoding.UTF8, "application/json");
+            var response = await _client.PostAsync(
+                    new Uri($"http://{SelectedServer.Domain}:{SelectedServer.WmsPort}/wms"), content)
+                .ConfigureAwait(false);
+            if (!response.IsSuccessStatusCode)
+            {
+                _logger.Warning($"Login refused with status {response.StatusCode}");
+                return null;
+            }
+
+            var messageObj = JsonSerializer.Deserialize<InboundMessageFormat>(
+                await response.Content.ReadAsStringAsync().ConfigureAwait(false));
+            if (messageObj?.Data is { ValueKind: JsonValueKind.Object } data &&
+                data.TryGetProperty("accessLevel", out var level) &&
+                Enum.TryParse<AccessLevel>(level.GetString(), true, out var accessLevel))
+            {
+                return accessLevel;
+            }
+        }
+        catch (JsonException ex)
+        {
+            _logger.Error("Json Error Logging In " + ex.Message);
+        }
+        catch (HttpRequestException ex)
+        {
+            _logger.Error("HTTP Error Logging In " + ex.Message);
+        }
+
+        return null;
+    }
+
     public async Task<Collection<InventoryItemShort>> FetchAllInventoryShortAsync()
     {
         const string messageType = "GET_ALL_INVENTORY_SHORT_REQUEST";

@@ -60,9 +60,9 @@ public partial class InventoryDetailsViewModel : ObservableRecipient
 
     public async void OnInventoryFetched(object recipient, InventoryFetchedEvent message)
     {
-        // Null messages and lists with fewer than two items are ignored, so the previous pod and
-        // side range stay on screen.
-        if (message == null || message.InventoryItems.Count <= 1)
+        // Null messages and empty lists are ignored, so the previous pod and side range stay on
+        // screen.
+        if (message == null || message.InventoryItems.Count == 0)
         {
             return;
         }

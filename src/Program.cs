@@ -1,0 +1,19 @@
+using System;
+using Avalonia;
+using Avalonia.Logging;
+
+namespace PRIVINEX;
+
+internal static class Program
+{
+    [STAThread]
+    public static void Main(string[] args) =>
+        BuildAvaloniaApp().StartWithClassicDesktopLifetime(args);
+
+    // Binding errors go to the console, so a name the XAML reads and no class holds shows at once.
+    public static AppBuilder BuildAvaloniaApp() =>
+        AppBuilder.Configure<App>()
+            .UsePlatformDetect()
+            .WithInterFont()
+            .LogToTextWriter(Console.Out, LogEventLevel.Warning, LogArea.Binding);
+}
