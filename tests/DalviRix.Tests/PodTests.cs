@@ -57,11 +57,12 @@ public class PodTests
         var client = await StandIns.StartClientAsync();
         var details = client.InventoryDetails;
         await client.Map.OpenPodAsync(client.Map.MapModel.GetPodTilebyId(103)!);
-        await StandIns.WaitUntil(() => details.PodLabel == "Pod: 103");
+        await StandIns.WaitUntil(() => details.PodLabel == "Pod: 103" && details.InventoryItems.All(i => i.InventoryBitmap != null));
 
         await client.Map.OpenPodAsync(client.Map.MapModel.GetPodTilebyId(102)!);
 
-        await StandIns.WaitUntil(() => details.PodLabel == "Pod: 102");
+        // Each bitmap is awaited, so that none is still loading when the test ends.
+        await StandIns.WaitUntil(() => details.PodLabel == "Pod: 102" && details.InventoryItems[0].InventoryBitmap != null);
         var item = Assert.Single(details.InventoryItems);
         Assert.True(item.IsOnlyItemInRow);
     }
