@@ -62,12 +62,11 @@ public partial class MainWindow : Window
 
     private void OnKeyDown(object? sender, KeyEventArgs e)
     {
-        if (e.Source is TextBox) return;
         if (e.Key == Key.Escape)
         {
             WeakReferenceMessenger.Default.Send(new DeselectAllEvent());
         }
-        else if (e.Key == Key.Space && !_spaceHeld)
+        else if (e.Key == Key.Space && !_spaceHeld && e.Source is not TextBox)
         {
             _spaceHeld = true;
             WeakReferenceMessenger.Default.Send(new CursorUpdateEvent(new Cursor(StandardCursorType.Hand)));
@@ -84,6 +83,8 @@ public partial class MainWindow : Window
     /// <summary>SPACE held and the left button down starts a pan.</summary>
     private void OnMapPressed(object? sender, PointerPressedEventArgs e)
     {
+        // The map takes the focus, so SPACE and ESC reach this window after typing elsewhere.
+        MapHost.Focus();
         if (!_spaceHeld || !e.GetCurrentPoint(MapHost).Properties.IsLeftButtonPressed) return;
         _panFrom = e.GetPosition(MapHost);
         e.Pointer.Capture(MapHost);

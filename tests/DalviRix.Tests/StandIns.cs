@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Avalonia;
@@ -31,15 +32,25 @@ public static class TestApp
 /// </summary>
 public static class StandIns
 {
+    /// <summary>Every run starts from the config as shipped, whatever an earlier run saved in it.</summary>
+    [ModuleInitializer]
+    internal static void ResetConfig() =>
+        File.Copy(Path.Combine(Source("src"), "DalviRix.dll.config"), AppContext.BaseDirectory + "DalviRix.dll.config", true);
+
+    private static string Source(string folder)
+    {
+        var top = AppContext.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(top, "stubs"))) top = Path.GetDirectoryName(top)!;
+        return Path.Combine(top, folder);
+    }
+
     private static readonly string _folder = Path.Combine(Path.GetTempPath(), "dalvirix-tests-" + Guid.NewGuid().ToString("N"));
 
     public static string DataFile { get; } = Path.Combine(_folder, "warehouse.json");
 
     static StandIns()
     {
-        var source = AppContext.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(source, "stubs"))) source = Path.GetDirectoryName(source)!;
-        source = Path.Combine(source, "stubs", "RobotServer");
+        var source = Path.Combine(Source("stubs"), "RobotServer");
         Directory.CreateDirectory(Path.Combine(_folder, "images"));
         foreach (var file in Directory.GetFiles(source, "*.json")) File.Copy(file, Path.Combine(_folder, Path.GetFileName(file)));
         foreach (var file in Directory.GetFiles(Path.Combine(source, "images"))) File.Copy(file, Path.Combine(_folder, "images", Path.GetFileName(file)));
