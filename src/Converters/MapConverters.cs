@@ -78,14 +78,12 @@ public class AccessLevelVisibilityConverter : IValueConverter
         throw new NotSupportedException();
 }
 
-/// <summary>True when the tile's rotation is the direction the parameter names.</summary>
-public class DirectionVisibilityConverter : IValueConverter
+/// <summary>
+/// True when the tile's rotation is the direction the parameter names: the same comparison of a
+/// number with the parameter as the error code's.
+/// </summary>
+public class DirectionVisibilityConverter : ErrorCodeToBooleanConverter
 {
-    public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) =>
-        value is int rotation && int.TryParse(parameter?.ToString(), out var direction) && rotation == direction;
-
-    public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) =>
-        throw new NotSupportedException();
 }
 
 /// <summary>A share from 0 to 1 as a colour from blue (cold) through green to red (hot).</summary>
