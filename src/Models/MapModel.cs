@@ -185,6 +185,14 @@ public partial class MapModel : ObservableRecipient
     private void Relayout()
     {
         Place(GridTiles, t => t.Data.X, t => t.Data.Y);
+        PlaceOverGrid();
+        UpdateMapSize();
+        OnPropertyChanged(nameof(Data));
+    }
+
+    /// <summary>Lays out every tile over the grid again in the current mode and map extent.</summary>
+    private void PlaceOverGrid()
+    {
         Place(PodTiles, t => t.PodInformation.X, t => t.PodInformation.Y);
         Place(BotTiles, t => t.Data!.X, t => t.Data!.Y);
         Place(ColumnFlagTiles, t => t.Cld.X, t => t.Cld.Y);
@@ -195,15 +203,14 @@ public partial class MapModel : ObservableRecipient
         var heatmap = BotErrorHeatmapTiles.ToList();
         BotErrorHeatmapTiles.Clear();
         foreach (var tile in heatmap) BotErrorHeatmapTiles.Add(new BotErrorHeatmapTile(tile.GridTile, tile.Behmn!));
-        UpdateMapSize();
-        OnPropertyChanged(nameof(Data));
     }
 
     private async Task ToggleEditorModeAsync(bool editorMode)
     {
         IsEditorMode = editorMode;
+        // LoadGridAsync has laid out the grid, sized the map and raised Data already.
         await LoadGridAsync();
-        Relayout();
+        PlaceOverGrid();
         if (editorMode) Messenger.Send(new EditorLoadSuccessEvent());
     }
 
