@@ -19,7 +19,10 @@ public partial class MainWindow : Window
     public MainWindow()
     {
         InitializeComponent();
-        WeakReferenceMessenger.Default.Register<MainWindow, InventoryFetchedEvent>(this, (w, _) => w.ShowInventory());
+        WeakReferenceMessenger.Default.Register<MainWindow, InventoryFetchedEvent>(this, (w, m) =>
+        {
+            if (m.InventoryItems.Count > 0) w.ShowInventory();
+        });
         WeakReferenceMessenger.Default.Register<MainWindow, CursorUpdateEvent>(this, (w, m) => w.MapHost.Cursor = m.Cursor);
         // Tunnelling, so a pan starts before a tile under the pointer takes the click.
         MapHost.AddHandler(PointerPressedEvent, OnMapPressed, RoutingStrategies.Tunnel);

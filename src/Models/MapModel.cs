@@ -39,6 +39,8 @@ public partial class MapModel : ObservableRecipient
     public ObservableCollection<BotPathTile> BotPathTiles { get; } = [];
     public ObservableCollection<BotErrorHeatmapTile> BotErrorHeatmapTiles { get; } = [];
     public ObservableCollection<ProductHeatmapTile> ProductHeatmapTiles { get; } = [];
+    /// <summary>The product heatmap switch: a load shows the new pods' heat while it is on.</summary>
+    public bool ShowProductHeatmap { get; set; }
 
     /// <summary>The map cells as last loaded; set after the grid tiles are laid out.</summary>
     [ObservableProperty] private GridData[] _data = [];
@@ -94,6 +96,7 @@ public partial class MapModel : ObservableRecipient
         PodTiles.Clear();
         for (int i = 0; i < pods.Count; i++)
             PodTiles.Add(new PodTile(podTop[i], podLeft[i], pods[i]) { podAccessLevel = _podAccessLevel });
+        if (ShowProductHeatmap) await GenerateProductHeatmapAsync();
 
         var columns = await _dataHandler.FetchColumnLocationData();
         var (columnTop, columnLeft) = Offsets(columns, c => c.X, c => c.Y);
@@ -199,10 +202,12 @@ public partial class MapModel : ObservableRecipient
         Place(DestinationTiles, t => t.Data.X, t => t.Data.Y);
         Place(BotPathTiles, t => t.Bpn.X, t => t.Bpn.Y);
         Place(ProductHeatmapTiles, t => t.Data.Pod.X, t => t.Data.Pod.Y);
-        // Heatmap tiles read their grid tile's offsets, which raise nothing on them: renew them.
+        // Heatmap tiles read their grid tile's offsets, which raise nothing on them: renew them on the current grid.
         var heatmap = BotErrorHeatmapTiles.ToList();
         BotErrorHeatmapTiles.Clear();
-        foreach (var tile in heatmap) BotErrorHeatmapTiles.Add(new BotErrorHeatmapTile(tile.GridTile, tile.Behmn!));
+        foreach (var tile in heatmap)
+            if (_gridByCell.TryGetValue((tile.Behmn!.X, tile.Behmn.Y), out var cell))
+                BotErrorHeatmapTiles.Add(new BotErrorHeatmapTile(cell, tile.Behmn));
     }
 
     private async Task ToggleEditorModeAsync(bool editorMode)

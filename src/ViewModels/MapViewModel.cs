@@ -104,6 +104,7 @@ public partial class MapViewModel : ViewModelBase
 
     partial void OnShowProductHeatmapChanged(bool value)
     {
+        MapModel.ShowProductHeatmap = value;
         if (value) _ = MapModel.GenerateProductHeatmapAsync();
         else MapModel.ProductHeatmapTiles.Clear();
     }

@@ -44,6 +44,20 @@ public class ErrorHeatmapTests
         Assert.Equal(new[] { (7, 4, 1) }, Circles());
         Assert.Equal("1 type(s) selected", sidebar.ErrorTypeSummary);
 
+        // Editor mode lays out a new grid: after a rotation the circle stands on its cell's new offsets.
+        map.IsEditorMode = true;
+        await StandIns.WaitUntil(() => map.UseLiveGrid);
+        try
+        {
+            map.Rotate(4);
+            var moved = map.GridTiles.Single(t => t.Data.X == 7 && t.Data.Y == 4);
+            Assert.Equal((moved.TopOffset, moved.LeftOffset), (map.BotErrorHeatmapTiles[0].TopOffset, map.BotErrorHeatmapTiles[0].LeftOffset));
+        }
+        finally
+        {
+            map.Rotate(1);
+        }
+
         sidebar.ClearHeatmap();
         Assert.Empty(map.BotErrorHeatmapTiles);
         Assert.Equal(0, map.MaxBotErrorCount);

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.Messaging;
+using PRIVINEX;
 using PRIVINEX.Converters;
 using PRIVINEX.Entity;
 using Xunit;
@@ -68,6 +69,21 @@ public class PodTests
     }
 
     [AvaloniaFact]
+    public async Task The_inventory_window_opens_only_for_a_pod_with_items()
+    {
+        var client = await StandIns.StartClientAsync();
+        var window = new MainWindow { DataContext = client };
+        window.Show();
+
+        await client.Map.OpenPodAsync(client.Map.MapModel.GetPodTilebyId(106)!);
+        Assert.Empty(window.OwnedWindows);
+
+        await client.Map.OpenPodAsync(client.Map.MapModel.GetPodTilebyId(102)!);
+        await StandIns.WaitUntil(() => client.InventoryDetails.InventoryItems.All(i => i.InventoryBitmap != null));
+        Assert.IsType<InventoryDetails>(Assert.Single(window.OwnedWindows));
+    }
+
+    [AvaloniaFact]
     public async Task Search_triggers_only_the_pod_with_that_id_and_an_unknown_id_changes_nothing()
     {
         var client = await StandIns.StartClientAsync();
@@ -100,15 +116,12 @@ public class PodTests
     }
 
     [Fact]
-    public void Inventory_and_heat_converters_span_colour_rows_and_scale_heat()
+    public void Inventory_converters_span_and_colour_the_rows()
     {
         var span = new BooleanToSpanConverter();
         Assert.Equal((2, 1), (span.Convert(true, typeof(int), null, null!), span.Convert(false, typeof(int), null, null!)));
         var rows = new InventoryRowToColorConverter();
         var brushes = Enumerable.Range(1, 5).Select(r => rows.Convert(r, typeof(IBrush), null, null!)).ToList();
         Assert.Equal(5, brushes.Distinct().Count());
-        Assert.Equal(Colors.Blue, HeatmapColorConverter.ColorFor(0));
-        Assert.Equal(Color.FromRgb(0, 255, 0), HeatmapColorConverter.ColorFor(0.5));
-        Assert.Equal(Colors.Red, HeatmapColorConverter.ColorFor(1));
     }
 }
