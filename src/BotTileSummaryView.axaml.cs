@@ -8,7 +8,7 @@ public partial class BotTileSummaryView : UserControl
 
 
     /// <summary>
-    /// DataContext must be a MainWindowViewModel; bindings compile against that type.
+    /// DataContext must be a BotStatusSidebarViewModel; bindings compile against that type.
     /// </summary>
     public BotTileSummaryView()
     {
