@@ -1,9 +1,12 @@
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.Messaging;
+using PRIVINEX;
 using PRIVINEX.Converters;
 using PRIVINEX.Data;
 using PRIVINEX.Entity;
@@ -93,13 +96,15 @@ public class BotTests
     }
 
     [AvaloniaFact]
-    public async Task Escape_sends_the_deselect_that_clears_the_selection()
+    public async Task Escape_on_the_main_window_clears_the_selection()
     {
         var client = await StandIns.StartClientAsync();
         await client.PollAsync();
+        var window = new MainWindow { DataContext = client };
+        window.Show();
         client.Sidebar.HandleBotStatusClick(client.Map.MapModel.GetBotTilebyId(2)!.Data);
 
-        WeakReferenceMessenger.Default.Send(new DeselectAllEvent());
+        window.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
 
         Assert.False(client.Map.MapModel.SelectedBotTile.IsSelected);
         Assert.Empty(client.Map.MapModel.DestinationTiles);
