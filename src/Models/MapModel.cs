@@ -122,6 +122,7 @@ public partial class MapModel : ObservableRecipient
         {
             _columns = _rows = 0;
         }
+        UpdateMapSize();
 
         var groups = StationModel.StationGroupMap;
         var (top, left) = Offsets(data, d => d.X, d => d.Y);
@@ -140,7 +141,6 @@ public partial class MapModel : ObservableRecipient
             _gridByCell[(cell.X, cell.Y)] = tile;
         }
 
-        UpdateMapSize();
         Data = data;
     }
 
@@ -151,19 +151,16 @@ public partial class MapModel : ObservableRecipient
         MapHeight = turned ? _columns : _rows;
     }
 
-    /// <summary>Pixel offsets of the given cells, computed in one GpuService batch.</summary>
+    /// <summary>Pixel offsets of the given cells in the current map size, computed in one GpuService batch.</summary>
     private (float[] Top, float[] Left) Offsets<T>(IReadOnlyList<T> items, Func<T, int> x, Func<T, int> y)
     {
         var top = new float[items.Count];
         var left = new float[items.Count];
         if (items.Count == 0 || _columns == 0) return (top, left);
 
-        int mode = Server.Rotation;
-        bool turned = mode is 2 or 4;
         _gpuService.ComputeOffsets(
             items.Select(i => (float)x(i)).ToArray(), items.Select(i => (float)y(i)).ToArray(),
-            top, left, _minX, _minY, TileSize,
-            (turned ? _rows : _columns) * TileSize, (turned ? _columns : _rows) * TileSize, mode);
+            top, left, _minX, _minY, TileSize, MapWidth * TileSize, MapHeight * TileSize, Server.Rotation);
         return (top, left);
     }
 
@@ -187,9 +184,9 @@ public partial class MapModel : ObservableRecipient
 
     private void Relayout()
     {
+        UpdateMapSize();
         Place(GridTiles, t => t.Data.X, t => t.Data.Y);
         PlaceOverGrid();
-        UpdateMapSize();
         OnPropertyChanged(nameof(Data));
     }
 
