@@ -113,7 +113,7 @@ public class BotTests
     private static BotData Bot(int taskId = 0, int lifterUp = 0, bool charging = false, int errorCode = 0) =>
         new() { TaskId = taskId, IsLifterUp = lifterUp, IsCharging = charging, ErrorCode = errorCode };
 
-    [Fact]
+    [AvaloniaFact]
     public void Flag_colours_follow_the_help_key_with_readable_text()
     {
         var flag = new FlagColorConverter();

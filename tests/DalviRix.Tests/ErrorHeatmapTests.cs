@@ -79,7 +79,7 @@ public class ErrorHeatmapTests
         Assert.Equal("All bots", sidebar.BotIdSummary);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void Circle_size_and_colour_scale_from_no_errors_to_the_largest_count()
     {
         var size = new BotErrorHeatmapSizeConverter();
