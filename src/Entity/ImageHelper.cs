@@ -38,9 +38,10 @@ namespace PRIVINEX.Entity
             {
 
                 string imagePath = AssetsFolderPath + type;
-                if (LoadImage(imagePath) != null)
+                Bitmap? image = LoadImage(imagePath);
+                if (image != null)
                 {
-                    images.Add(LoadImage(imagePath));
+                    images.Add(image);
                 }
             }
 
@@ -51,7 +52,8 @@ namespace PRIVINEX.Entity
         {
             // AssetLoader.Open throws when the asset is missing, and the exception reaches
             // callers.
-            return new Bitmap(AssetLoader.Open(new Uri(filePath)));
+            using var stream = AssetLoader.Open(new Uri(filePath));
+            return new Bitmap(stream);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using CommunityToolkit.Mvvm.ComponentModel;
 using PRIVINEX.Data;
 using PRIVINEX.Services;
@@ -49,7 +50,7 @@ namespace PRIVINEX.Models
                 // The fallback only applies if the first loaded entry is itself null.
                 SelectedServer = Servers.FirstOrDefault() ?? _defaultServerData;
             }
-            catch (IOException ex)
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or XmlException)
             {
                 // The return here skips the assignments above, which the finally block then
                 // covers.
@@ -58,7 +59,7 @@ namespace PRIVINEX.Models
             }
             finally
             {
-                // Runs on every path, including exceptions other than IOException, so Servers and
+                // Runs on every path, including exceptions not caught above, so Servers and
                 // SelectedServer are never left null.
                 Servers ??= new ObservableCollection<ServerData>();
                 SelectedServer ??= _defaultServerData;

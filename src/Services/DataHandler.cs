@@ -500,10 +500,10 @@ public partial class DataHandler : ObservableObject
 
         try
         {
-            // The format string uses the current culture's time separator. Escaping turns the
-            // space into %20, e.g. 2024-01-05%2000%3A00%3A00.
-            var startTimeStr = Uri.EscapeDataString(startTime.Value.ToString("yyyy-MM-dd HH:mm:ss"));
-            var endTimeStr   = Uri.EscapeDataString(endTime.Value.ToString("yyyy-MM-dd HH:mm:ss"));
+            // The invariant culture keeps the colons whatever the current culture's time separator.
+            // Escaping turns the space into %20, e.g. 2024-01-05%2000%3A00%3A00.
+            var startTimeStr = Uri.EscapeDataString(startTime.Value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+            var endTimeStr   = Uri.EscapeDataString(endTime.Value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
             var url =
                 $"http://{SelectedServer.Domain}:{SelectedServer.BotPort}/botErrors/heatmap" +
                 $"?startTime={startTimeStr}&endTime={endTimeStr}&bucket={bucket}";

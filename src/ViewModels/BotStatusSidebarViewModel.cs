@@ -106,9 +106,14 @@ namespace PRIVINEX.ViewModels
             bot.ErrorCode > 0 && bot.ErrorCode != 299 && bot.ErrorCode != 30
         );
 
+        private static readonly Bitmap _idleIcon = new(AssetLoader.Open(new Uri("avares://DalviRix/Assets/WelletraRobotIdle.png")));
+        private static readonly Bitmap _chargingIcon = new(AssetLoader.Open(new Uri("avares://DalviRix/Assets/WelletraRobotCharging.png")));
+        private static readonly Bitmap _lifterUpIcon = new(AssetLoader.Open(new Uri("avares://DalviRix/Assets/WelletraRobotLifterUp.png")));
+        private static readonly Bitmap _warningIcon = new(AssetLoader.Open(new Uri("avares://DalviRix/Assets/WelletraRobotWarning.png")));
+
         /// <summary>
-        /// Each read builds new cards and reloads the four icon bitmaps. The five summary cards
-        /// come first, then one row per errored bot.
+        /// Each read builds new cards around the four icon bitmaps, loaded once. The five summary
+        /// cards come first, then one row per errored bot.
         /// </summary>
         public IEnumerable<object> SidebarItems => new List<object>
         {
@@ -119,22 +124,22 @@ namespace PRIVINEX.ViewModels
             },
             new SummaryCard
             {
-                Icon = new Bitmap(AssetLoader.Open(new Uri("avares://DalviRix/Assets/WelletraRobotIdle.png"))),
+                Icon = _idleIcon,
                 Label = IdleCount
             },
             new SummaryCard
             {
-                Icon = new Bitmap(AssetLoader.Open(new Uri("avares://DalviRix/Assets/WelletraRobotCharging.png"))),
+                Icon = _chargingIcon,
                 Label = ChargingCount
             },
             new SummaryCard
             {
-                Icon = new Bitmap(AssetLoader.Open(new Uri("avares://DalviRix/Assets/WelletraRobotLifterUp.png"))),
+                Icon = _lifterUpIcon,
                 Label = ActiveCount
             },
             new SummaryCard
             {
-                Icon = new Bitmap(AssetLoader.Open(new Uri("avares://DalviRix/Assets/WelletraRobotWarning.png"))),
+                Icon = _warningIcon,
                 Label = ErredCount
             }
         }.Concat((IEnumerable<object>)ErroredBotData);
@@ -244,8 +249,7 @@ namespace PRIVINEX.ViewModels
         {
             // The IDs are snapshotted on the calling thread. Only the collection edits are posted
             // to the UI thread.
-            var newIds = new HashSet<int>(
-                MapModel.BotDataCollection?.Select(b => b.RobotId) ?? Enumerable.Empty<int>());
+            var newIds = new HashSet<int>(BotData.Select(b => b.RobotId));
 
             Dispatcher.UIThread.Post(() =>
             {

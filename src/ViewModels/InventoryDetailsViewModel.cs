@@ -77,11 +77,11 @@ public partial class InventoryDetailsViewModel : ObservableRecipient
 
         foreach (var item in InventoryItems!)
         {
-            item.InventoryBitmap = await InventoryImageStore.Instance.GetImageAsync(item.Image ?? string.Empty).ConfigureAwait(false);
+            item.InventoryBitmap = await InventoryImageStore.Instance.GetImageAsync(item.Image ?? string.Empty).ConfigureAwait(true);
         }
 
         // Needed because replacing InventoryItems doesn't notify FilteredInventory; raised only
-        // after every bitmap has loaded.
+        // after every bitmap has loaded, on the UI thread that ConfigureAwait(true) resumes on.
         OnPropertyChanged(nameof(FilteredInventory));
     }
 

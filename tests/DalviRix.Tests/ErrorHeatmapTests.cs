@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
@@ -20,8 +21,18 @@ public class ErrorHeatmapTests
         (int, int, int)[] Circles() => map.BotErrorHeatmapTiles
             .Select(t => (t.Behmn!.X, t.Behmn.Y, t.Behmn.ErrorCount)).OrderBy(c => c).ToArray();
 
-        // Today by default, with nothing picked: every code and robot.
-        await sidebar.GenerateHeatmapAsync();
+        // Today by default, with nothing picked: every code and robot. The times go out with colons
+        // even where the culture separates hours with dots.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("") { DateTimeFormat = { TimeSeparator = "." } };
+        try
+        {
+            await sidebar.GenerateHeatmapAsync();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
         Assert.Equal(new[] { (7, 4, 2), (13, 1, 1) }, Circles());
         Assert.Equal(2, map.MaxBotErrorCount);
         var cell = map.GridTiles.Single(t => t.Data.X == 7 && t.Data.Y == 4);

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia;
@@ -8,6 +10,7 @@ using Avalonia.LogicalTree;
 using PRIVINEX;
 using PRIVINEX.Entity;
 using PRIVINEX.GPU;
+using PRIVINEX.Models;
 using PRIVINEX.Services;
 using Xunit;
 
@@ -44,12 +47,25 @@ public class MapTests
     }
 
     [Fact]
-    public void Config_lists_both_servers_with_their_ports()
+    public void Config_lists_both_servers_with_their_ports_and_a_malformed_one_leaves_the_default()
     {
         var servers = ConfigLoadingService.LoadServers();
 
         Assert.Equal(new[] { "Warehouse A", "Warehouse B" }, servers.Select(s => s.Name));
         Assert.Equal((8190, 8183, 1.0), (servers[1].BotPort, servers[1].WmsPort, servers[1].Scale));
+
+        var config = AppContext.BaseDirectory + "DalviRix.dll.config";
+        var shipped = File.ReadAllText(config);
+        File.WriteAllText(config, "<configuration><Servers>");
+        try
+        {
+            var settings = new SettingsModel();
+            Assert.Equal(("Default", 0), (settings.SelectedServer.Name, settings.Servers.Count));
+        }
+        finally
+        {
+            File.WriteAllText(config, shipped);
+        }
     }
 
     [AvaloniaFact]

@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
 using Avalonia.Media;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.Messaging;
 using PRIVINEX;
 using PRIVINEX.Converters;
@@ -32,9 +34,19 @@ public class PodTests
     {
         var client = await StandIns.StartClientAsync();
         var details = client.InventoryDetails;
+        // Pod 101's images are fetched by no other test, so they load over HTTP here; the view
+        // hears of them on the UI thread.
+        var onUiThread = new List<bool>();
+        details.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(details.FilteredInventory)) onUiThread.Add(Dispatcher.UIThread.CheckAccess());
+        };
 
         await client.Map.OpenPodAsync(client.Map.MapModel.GetPodTilebyId(101)!);
-        await StandIns.WaitUntil(() => details.InventoryItems.Count == 6 && details.InventoryItems.All(i => i.InventoryBitmap != null));
+        await StandIns.WaitUntil(() => onUiThread.Count == 1);
+        Assert.True(onUiThread[0]);
+        Assert.Equal(6, details.InventoryItems.Count);
+        Assert.All(details.InventoryItems, i => Assert.NotNull(i.InventoryBitmap));
 
         Assert.True(client.Map.MapModel.GetPodTilebyId(101)!.IsSelected);
         Assert.Equal("Pod: 101", details.PodLabel);
