@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Media.Imaging;
-using Avalonia.Platform;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
@@ -106,10 +105,10 @@ namespace PRIVINEX.ViewModels
             bot.ErrorCode > 0 && bot.ErrorCode != 299 && bot.ErrorCode != 30
         );
 
-        private static readonly Bitmap _idleIcon = new(AssetLoader.Open(new Uri("avares://DalviRix/Assets/WelletraRobotIdle.png")));
-        private static readonly Bitmap _chargingIcon = new(AssetLoader.Open(new Uri("avares://DalviRix/Assets/WelletraRobotCharging.png")));
-        private static readonly Bitmap _lifterUpIcon = new(AssetLoader.Open(new Uri("avares://DalviRix/Assets/WelletraRobotLifterUp.png")));
-        private static readonly Bitmap _warningIcon = new(AssetLoader.Open(new Uri("avares://DalviRix/Assets/WelletraRobotWarning.png")));
+        private static readonly Bitmap? _idleIcon = ImageHelper.LoadImage("avares://DalviRix/Assets/WelletraRobotIdle.png");
+        private static readonly Bitmap? _chargingIcon = ImageHelper.LoadImage("avares://DalviRix/Assets/WelletraRobotCharging.png");
+        private static readonly Bitmap? _lifterUpIcon = ImageHelper.LoadImage("avares://DalviRix/Assets/WelletraRobotLifterUp.png");
+        private static readonly Bitmap? _warningIcon = ImageHelper.LoadImage("avares://DalviRix/Assets/WelletraRobotWarning.png");
 
         /// <summary>
         /// Each read builds new cards around the four icon bitmaps, loaded once. The five summary
