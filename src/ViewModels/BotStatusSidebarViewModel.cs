@@ -141,7 +141,7 @@ namespace PRIVINEX.ViewModels
                 Icon = _warningIcon,
                 Label = ErredCount
             }
-        }.Concat((IEnumerable<object>)ErroredBotData);
+        }.Concat(ErroredBotData);
         public string TotalCount => $"Total: {BotData.Count()}";
         public string ChargingCount => $"Charging: {BotData.Count(bot => bot.IsCharging)}";
         /// <summary>
